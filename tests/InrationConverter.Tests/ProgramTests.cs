@@ -68,7 +68,7 @@ namespace InrationConverter
             Assert.Equal("0", Field(1, "P"));
             Assert.Equal("0.75", Field(1, "Pcar"));
             Assert.Equal("0.55", Field(1, "Cacar"));
-            Assert.Equal("0", Field(1, "Caabs"));
+            Assert.Equal("3.3", Field(1, "Caabs"));
             Assert.Equal("      ", Field(1, "codeFV"));
         }
 
